@@ -92,7 +92,7 @@ public class GridController : MonoBehaviour {
         foreach (GridTile gridTile in m_GridList)
         {                                                                                   //Loop through all the gridTiles
             Transform gridPos = gridTile.transform;
-            float dis = Vector3.Distance(gridPos.position, pos);
+            float dis = Vector3.Distance(gridPos.position, snapPoint);
             if (dis < gridDistance)
             {
                 gridDistance = dis;
@@ -174,8 +174,8 @@ public class GridController : MonoBehaviour {
         {
             size += piece.position;
         }
-        // An empty list divides by 1 and gives Vector3.zero.
-        size = size / (pieceList.Count + 1);
+        // The mean of the pieces' positions; an empty list divides by 1 and gives Vector3.zero.
+        size = size / System.Math.Max(pieceList.Count, 1);
         return size;
     }
 
