@@ -119,6 +119,8 @@ public class GameController : MonoBehaviour {
     {
         if (currentLetter >= 0)
         {
+            // The next gift starts from the base count again, without this letter's extras.
+            if (makingGift) NumBlocksPerGift -= letters[currentLetter].specialExtraObjects.Count;
             letters.RemoveAt(currentLetter);
         }
         // -1 marks no active letter, so a repeated call removes nothing more.

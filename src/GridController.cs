@@ -92,6 +92,10 @@ public class GridController : MonoBehaviour {
         foreach (GridTile gridTile in m_GridList)
         {                                                                                   //Loop through all the gridTiles
             Transform gridPos = gridTile.transform;
+            if (ignoreYPos)
+            {
+                snapPoint.y = gridPos.position.y;                                           //A highlighted tile is lifted to its stack, so its height is left out too
+            }
             float dis = Vector3.Distance(gridPos.position, snapPoint);
             if (dis < gridDistance)
             {

@@ -93,6 +93,7 @@ public class GameTests
         Tile(11, 10).HighlightGrid();
         Frames(1);
         Assert.Same(Tile(10, 10), Game.GridController.FindClosestGrid(new Vector3(0.4f, 10, 0), true));
+        Assert.Same(Tile(11, 10), Game.GridController.FindClosestGrid(new Vector3(0.6f, 10, 0), true));
     }
 
     [Fact]
@@ -123,6 +124,11 @@ public class GameTests
         Assert.Contains("MainSource plays EnvelopeSound", Output(Game.ReadAndCloseInitialLetter));
         Assert.Equal(11, Game.blockPiecesNode.transform.Cast<Transform>().Count());
         Assert.Equal(11, Game.NumBlocksPerGift);
+        Game.GiftCompleted();
+        Game.ShowNewLetter();
+        Game.ReadAndCloseInitialLetter();
+        Assert.Equal(21, Game.blockPiecesNode.transform.Cast<Transform>().Count());
+        Assert.Equal(10, Game.NumBlocksPerGift);
     }
 
     [Fact]
